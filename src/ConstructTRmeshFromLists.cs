@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using Grasshopper;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Types;
 
 namespace TRfemGH {
 	public class ConstructTRmeshFromLists : GH_Component {

@@ -1,7 +1,6 @@
 namespace TRfemGH
 {
     using Grasshopper.Kernel;
-    using Grasshopper.Kernel.Data;
     using Rhino.Geometry;
     using System;
     using System.Collections.Generic;

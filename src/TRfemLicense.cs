@@ -6,8 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Grasshopper.Getters;
-using Grasshopper.GUI;
 using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Geometry;
