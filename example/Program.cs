@@ -36,9 +36,8 @@ namespace TRfemExample
             var chain = new List<GH_Component>();
             foreach (var part in string.Join("\n", args).Split(new[] { "\n+\n" }, StringSplitOptions.None).Select(p => p.Split('\n')))
             {
-                var type = componentTypes.FirstOrDefault(t => ((GH_Component)Activator.CreateInstance(t)).NickName == part[0]);
-                if (type == null) { Console.WriteLine("No component " + part[0]); return 2; }
-                var component = (GH_Component)Activator.CreateInstance(type);
+                var component = componentTypes.Select(t => (GH_Component)Activator.CreateInstance(t)).FirstOrDefault(c => c.NickName == part[0]);
+                if (component == null) { Console.WriteLine("No component " + part[0]); return 2; }
                 foreach (var setting in part.Skip(1))
                 {
                     var nick = setting.Split('=')[0];

@@ -110,6 +110,10 @@ namespace Grasshopper.Kernel
 
             public GH_Param this[int index] => parameters[index];
 
+            public void AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(int));
+            public void AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(double));
+            public void AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(Point3d));
+
             protected void Add(string name, string nickname, string description, GH_ParamAccess access, Type type, IEnumerable defaults = null)
             {
                 parameters.Add(new GH_Param { Name = name, NickName = nickname, Description = description, Access = access, Type = type, Default = defaults?.Cast<object>().ToList() });
@@ -120,14 +124,11 @@ namespace Grasshopper.Kernel
         {
             internal GH_InputParamManager(List<GH_Param> parameters) : base(parameters) { }
 
-            public void AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(int));
             public void AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add(name, nickname, description, access, typeof(int), new[] { @default });
             public void AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<int> @default) => Add(name, nickname, description, access, typeof(int), @default);
-            public void AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(double));
             public void AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<double> @default) => Add(name, nickname, description, access, typeof(double), @default);
             public void AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add(name, nickname, description, access, typeof(bool), new[] { @default });
             public void AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(string));
-            public void AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(Point3d));
             public void AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(Interval));
             public void AddBoxParameter(string name, string nickname, string description, GH_ParamAccess access, Box @default) => Add(name, nickname, description, access, typeof(Box), new[] { @default });
             public void AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<Color> @default) => Add(name, nickname, description, access, typeof(Color), @default);
@@ -137,10 +138,7 @@ namespace Grasshopper.Kernel
         {
             internal GH_OutputParamManager(List<GH_Param> parameters) : base(parameters) { }
 
-            public void AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(int));
-            public void AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(double));
             public void AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(bool));
-            public void AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(Point3d));
             public void AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(name, nickname, description, access, typeof(Mesh));
             public void Register_StringParam(string name, string nickname, string description) => Add(name, nickname, description, GH_ParamAccess.item, typeof(string));
         }
