@@ -117,7 +117,7 @@ namespace TRfemGH
                         // Vertex index = (x*ny + y)*nz + z, because z runs in the innermost loop.
                         indexing[new Tuple<int, int, int>(testx, testy, testz)] = pind;
 
-                        vertices[pind++] = new Point3d((double)testx / (nx - 1) * (xdir.T1 - xdir.T0) + xdir.T0, (double)testy / (ny - 1) * (ydir.T1 - ydir.T0) + ydir.T0, (double)testz / (nz - 1) * (zdir.T1 - zdir.T0) + zdir.T0);
+                        vertices[pind++] = bb9.Plane.PointAt((double)testx / (nx - 1) * (xdir.T1 - xdir.T0) + xdir.T0, (double)testy / (ny - 1) * (ydir.T1 - ydir.T0) + ydir.T0, (double)testz / (nz - 1) * (zdir.T1 - zdir.T0) + zdir.T0);
 
                         switch (condirection)
                         {
@@ -194,7 +194,7 @@ namespace TRfemGH
             var licstats = solvah.li();
             // The mesh outputs are already set, so an expired or unsupported licence here adds an
             // error but does not withhold the data.
-            if (licstats.Item1 == 17 || licstats.Item1 == 20 || licstats.Item1 == 21) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, licstats.Item2); return; }
+            if (licstats.Item1 == 17 || licstats.Item1 == 20 || licstats.Item1 == 21) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, licstats.Item2); solvah.Close(); return; }
 
             solvah.Close();
         }

@@ -158,7 +158,7 @@ namespace TRfemGH
             var licenseStats = solvah.li();
             // Codes 17, 20 and 21 are the expired Pro, expired Free and unsupported-version states
             // listed in the licence component. In these states nothing is solved.
-            if (licenseStats.Item1 == 17 || licenseStats.Item1 == 20 || licenseStats.Item1 == 21) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, licenseStats.Item2);  return; }
+            if (licenseStats.Item1 == 17 || licenseStats.Item1 == 20 || licenseStats.Item1 == 21) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, licenseStats.Item2); solvah.Close(); return; }
 
 
             // Vertices are flattened to x,y,z triples. In strict mode the document tolerance is
@@ -167,9 +167,9 @@ namespace TRfemGH
 
             // The licence code returned by the mesh allocation must match the one from the earlier
             // li() call. A -1 or a mismatch is reported as a licence problem.
-            if (allocMesh3result.Item1 == -1 || licenseStats.Item1 != allocMesh3result.Item2) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Some license issue: "+allocMesh3result.Item3); return; }
+            if (allocMesh3result.Item1 == -1 || licenseStats.Item1 != allocMesh3result.Item2) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Some license issue: "+allocMesh3result.Item3); solvah.Close(); return; }
 
-            if (allocMesh3result.Item1 != 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, allocMesh3result.Item3); return; }
+            if (allocMesh3result.Item1 != 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, allocMesh3result.Item3); solvah.Close(); return; }
 
             if (solvah.IsInvalid)
             {
@@ -219,8 +219,7 @@ namespace TRfemGH
             solvah.li();
 
 
-            // The native handle is closed only on this success path; the early returns above leave
-            // it as it is.
+            // The native handle is closed here and on each early return after it was opened.
             solvah.Close();
         }
 

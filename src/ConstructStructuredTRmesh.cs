@@ -83,9 +83,10 @@ namespace TRfemGH {
 						// Starts as interior; the switch below overwrites boundary vertices.
 						TColors[currentVertex] = BoundaryStatusToColor(5);
 						dict[new Tuple<int, int, int>(x, y, z)] = vertexIndex;
-						// Maps grid index to box coordinates. With nx=8 and box.X = [0,1], x=3
-						// gives 3/7, about 0.43. nx >= 2 keeps the divisor nonzero.
-						TVertices[vertexIndex++] = new Point3d(
+						// Maps grid index to box coordinates, which the box's plane places in the
+						// world. With nx=8 and box.X = [0,1], x=3 gives 3/7, about 0.43. nx >= 2
+						// keeps the divisor nonzero.
+						TVertices[vertexIndex++] = box.Plane.PointAt(
 						  (double)x / (nx - 1) * (xInterval.T1 - xInterval.T0) + xInterval.T0,
 						  (double)y / (ny - 1) * (yInterval.T1 - yInterval.T0) + yInterval.T0,
 						  (double)z / (nz - 1) * (zInterval.T1 - zInterval.T0) + zInterval.T0

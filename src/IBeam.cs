@@ -107,11 +107,12 @@ namespace TRfemGH
             else
             {
                 var privateAssemblyLoadingTest = sh.li();
-                // Only result codes 17, 20 and 21 raise a warning. That path returns early without
-                // calling Close on the handle.
+                // Only result codes 17, 20 and 21 raise a warning. That path closes the handle and
+                // returns early.
                 if (privateAssemblyLoadingTest.Item1 == 17 || privateAssemblyLoadingTest.Item1 == 20 || privateAssemblyLoadingTest.Item1 == 21)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, privateAssemblyLoadingTest.Item2);
+                    sh.Close();
                     return;
                 }
                 sh.Close();

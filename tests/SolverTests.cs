@@ -21,6 +21,10 @@ namespace TRfemGH.Tests
             Assert.Equal(Enumerable.Range(0, 27).Where(i => verts[i].X == 0), box.Out<int>("hots"));
             Assert.Equal(Enumerable.Range(0, 27).Where(i => verts[i].X == 1), box.Out<int>("cold"));
             Assert.Equal(Refusal("Free"), box.Errors().Single());
+            // A box turned a quarter round z and moved to x = 5 covers x 3..5, y 0..1, z 0..3.
+            var turned = new Box(new Plane(new Point3d(5, 0, 0), Vector3d.YAxis, -Vector3d.XAxis), new Interval(0, 1), new Interval(0, 2), new Interval(0, 3));
+            var placed = new BoundingBox(new BoxTet().Solve(("box", turned)).Out<Point3d>("verts"));
+            Assert.True(placed.Min.EpsilonEquals(new Point3d(3, 0, 0), 1e-9) && placed.Max.EpsilonEquals(new Point3d(5, 1, 3), 1e-9));
         }
 
         [Fact]

@@ -28,6 +28,10 @@ namespace TRfemGH.Tests
             Assert.Equal(720, mesh.Vertices.Count);
             Assert.Equal(3024, mesh.Faces.Count);
             Assert.Equal(720, mesh.VertexColors.Count);
+            // A box turned a quarter round z and moved to x = 5 covers x 3..5, y 0..1, z 0..3.
+            var turned = new Box(new Plane(new Point3d(5, 0, 0), Vector3d.YAxis, -Vector3d.XAxis), new Interval(0, 1), new Interval(0, 2), new Interval(0, 3));
+            var placed = new ConstructStructuredTRmesh().Solve(("box", turned)).Out<Mesh>("TRmesh").Single().GetBoundingBox(true);
+            Assert.True(placed.Min.EpsilonEquals(new Point3d(3, 0, 0), 1e-6) && placed.Max.EpsilonEquals(new Point3d(5, 1, 3), 1e-6));
         }
 
         [Fact]
