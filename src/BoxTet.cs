@@ -50,14 +50,14 @@ namespace TRfemGH
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            int nx = 0, ny = 0, nz = 0, condirection = 0;
+            int nx = 0, ny = 0, nz = 0, bcDirection = 0;
 
             DA.GetData(0, ref nx);
             DA.GetData(1, ref ny);
             DA.GetData(2, ref nz);
-            DA.GetData(4, ref condirection);
-            Box bb9 = default(Box);
-            DA.GetData(3, ref bb9);
+            DA.GetData(4, ref bcDirection);
+            Box box = default(Box);
+            DA.GetData(3, ref box);
 
             if (nx <= 1 || ny <= 1 || nz <= 1)
             {
@@ -65,15 +65,15 @@ namespace TRfemGH
                 return;
             }
 
-            if (condirection < 0 || condirection > 3)
+            if (bcDirection < 0 || bcDirection > 3)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The direction must be at least 0 and at most 3.");
                 return;
             }
 
-            Interval xdir = bb9.X;
-            Interval ydir = bb9.Y;
-            Interval zdir = bb9.Z;
+            Interval xdir = box.X;
+            Interval ydir = box.Y;
+            Interval zdir = box.Z;
             // If an axis interval of the box is invalid, the grid falls back to running from 0 to
             // n along that axis.
             if (!xdir.IsValid) xdir = new Interval(0, nx);
@@ -107,67 +107,67 @@ namespace TRfemGH
 
             List<int> boundaryValueIndices = new List<int>();
             List<int> hots = new List<int>();
-            for (int testx = 0; testx < nx; testx++)
+            for (int x = 0; x < nx; x++)
             {
-                for (int testy = 0; testy < ny; testy++)
+                for (int y = 0; y < ny; y++)
                 {
-                    for (int testz = 0; testz < nz; testz++)
+                    for (int z = 0; z < nz; z++)
                     {
 
                         // Vertex index = (x*ny + y)*nz + z, because z runs in the innermost loop.
-                        indexing[new Tuple<int, int, int>(testx, testy, testz)] = pind;
+                        indexing[new Tuple<int, int, int>(x, y, z)] = pind;
 
-                        vertices[pind++] = bb9.Plane.PointAt((double)testx / (nx - 1) * (xdir.T1 - xdir.T0) + xdir.T0, (double)testy / (ny - 1) * (ydir.T1 - ydir.T0) + ydir.T0, (double)testz / (nz - 1) * (zdir.T1 - zdir.T0) + zdir.T0);
+                        vertices[pind++] = box.Plane.PointAt((double)x / (nx - 1) * (xdir.T1 - xdir.T0) + xdir.T0, (double)y / (ny - 1) * (ydir.T1 - ydir.T0) + ydir.T0, (double)z / (nz - 1) * (zdir.T1 - zdir.T0) + zdir.T0);
 
-                        switch (condirection)
+                        switch (bcDirection)
                         {
                             case 0:
-                                if (testx == 0) hots.Add(pind - 1);
-                                if (testx == nx - 1) boundaryValueIndices.Add(pind - 1);
+                                if (x == 0) hots.Add(pind - 1);
+                                if (x == nx - 1) boundaryValueIndices.Add(pind - 1);
                                 break;
                             case 1:
-                                if (testy == 0) hots.Add(pind - 1);
-                                if (testy == ny - 1) boundaryValueIndices.Add(pind - 1);
+                                if (y == 0) hots.Add(pind - 1);
+                                if (y == ny - 1) boundaryValueIndices.Add(pind - 1);
                                 break;
                             case 2:
-                                if (testz == 0) hots.Add(pind - 1);
-                                if (testz == nz - 1) boundaryValueIndices.Add(pind - 1);
+                                if (z == 0) hots.Add(pind - 1);
+                                if (z == nz - 1) boundaryValueIndices.Add(pind - 1);
                                 break;
                             case 3:
-                                if (testx == 0 || testy == 0 || testz == 0)
+                                if (x == 0 || y == 0 || z == 0)
                                 {
                                     // In mode 3, hot vertices lie on the low faces, inside the
                                     // lower-half octant. The halves use integer division, so nx=8
                                     // gives (8-1)/2 = 3.
-                                    if (testx <= (nx - 1) / 2 && testy <= (ny - 1) / 2 && testz <= (nz - 1) / 2) { hots.Add(pind - 1); }
+                                    if (x <= (nx - 1) / 2 && y <= (ny - 1) / 2 && z <= (nz - 1) / 2) { hots.Add(pind - 1); }
                                 }
-                                if (testx == nx - 1 || testy == ny - 1 || testz == nz - 1)
+                                if (x == nx - 1 || y == ny - 1 || z == nz - 1)
                                 {
                                     // In mode 3, cold vertices lie on the high faces, inside the
                                     // upper-half octant. When n-1 is even, the middle layer counts
                                     // toward both halves.
-                                    if (testx >= (nx - 1) / 2 && testy >= (ny - 1) / 2 && testz >= (nz - 1) / 2) { boundaryValueIndices.Add(pind - 1); }
+                                    if (x >= (nx - 1) / 2 && y >= (ny - 1) / 2 && z >= (nz - 1) / 2) { boundaryValueIndices.Add(pind - 1); }
                                 }
                                 break;
                         }
 
                         // A cell is emitted at its highest corner, which is reached only after all
                         // eight of its corners have been indexed by the loop order.
-                        if (testx < 1 || testy < 1 || testz < 1) continue;
+                        if (x < 1 || y < 1 || z < 1) continue;
 
-                        int[] finds = new int[8];
-                        finds[0] = indexing[new Tuple<int, int, int>(testx - 1, testy - 1, testz - 1)];
-                        finds[1] = indexing[new Tuple<int, int, int>(testx, testy - 1, testz - 1)];
-                        finds[2] = indexing[new Tuple<int, int, int>(testx, testy, testz - 1)];
-                        finds[3] = indexing[new Tuple<int, int, int>(testx - 1, testy, testz - 1)];
-                        finds[4] = indexing[new Tuple<int, int, int>(testx - 1, testy - 1, testz)];
-                        finds[5] = indexing[new Tuple<int, int, int>(testx, testy - 1, testz)];
-                        finds[6] = indexing[new Tuple<int, int, int>(testx, testy, testz)];
-                        finds[7] = indexing[new Tuple<int, int, int>(testx - 1, testy, testz)];
+                        int[] corners = new int[8];
+                        corners[0] = indexing[new Tuple<int, int, int>(x - 1, y - 1, z - 1)];
+                        corners[1] = indexing[new Tuple<int, int, int>(x, y - 1, z - 1)];
+                        corners[2] = indexing[new Tuple<int, int, int>(x, y, z - 1)];
+                        corners[3] = indexing[new Tuple<int, int, int>(x - 1, y, z - 1)];
+                        corners[4] = indexing[new Tuple<int, int, int>(x - 1, y - 1, z)];
+                        corners[5] = indexing[new Tuple<int, int, int>(x, y - 1, z)];
+                        corners[6] = indexing[new Tuple<int, int, int>(x, y, z)];
+                        corners[7] = indexing[new Tuple<int, int, int>(x - 1, y, z)];
 
                         // Writes the cell's six tets as 24 consecutive indices, converting the
-                        // 1-based corner numbers to 0-based finds entries.
-                        for (int i = 0; i < 24; i++) tets[24 * tind + i] = finds[(localindexings[i] - 1)];
+                        // 1-based corner numbers to 0-based indices into corners.
+                        for (int i = 0; i < 24; i++) tets[24 * tind + i] = corners[(localindexings[i] - 1)];
                         tind++;
 
 
