@@ -14,8 +14,8 @@ namespace TRfemGH
     public partial class IBeam : GH_Component
     {
         #region MESHDATA
-        private static readonly string cmh;
-        private static readonly string tmh;
+        private static readonly string coordinatesBase64;
+        private static readonly string tetsBase64;
         #endregion
 
         public IBeam()
@@ -49,21 +49,21 @@ namespace TRfemGH
         /// </param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            byte[] cf_une = Convert.FromBase64String(cmh); //convert 'encoded' (base64) to 'decoded' (binary)
-            float[] coordfloats = new float[cf_une.Length / 4];
+            byte[] coordBytes = Convert.FromBase64String(coordinatesBase64); //convert 'encoded' (base64) to 'decoded' (binary)
+            float[] coordfloats = new float[coordBytes.Length / 4];
             // The decoded bytes hold packed 4-byte floats, three per vertex (x, y, z), in
             // millimetres. Any trailing bytes past a multiple of 4 are dropped by the integer
             // division.
-            Buffer.BlockCopy(cf_une, 0, coordfloats, 0, cf_une.Length);    //translate byte array to float array
+            Buffer.BlockCopy(coordBytes, 0, coordfloats, 0, coordBytes.Length);    //translate byte array to float array
 
-            byte[] tf_une = Convert.FromBase64String(tmh);
-            int[] tetfl = new int[tf_une.Length / 4];
+            byte[] tetBytes = Convert.FromBase64String(tetsBase64);
+            int[] tetIndices = new int[tetBytes.Length / 4];
             // The decoded bytes hold packed 4-byte ints, four per tetrahedron, numbered from 1.
-            Buffer.BlockCopy(tf_une, 0, tetfl, 0, tf_une.Length);
+            Buffer.BlockCopy(tetBytes, 0, tetIndices, 0, tetBytes.Length);
 
             // Every tet gets ref 0, so all of them index the single conductivity written to output
             // 3.
-            int[] tetrefs = new int[tetfl.Length / 4];
+            int[] tetrefs = new int[tetIndices.Length / 4];
 
 
             Point3d[] verts = new Point3d[coordfloats.Length / 3];
@@ -79,7 +79,7 @@ namespace TRfemGH
             {
                 // The division is done in float before widening to double, so the metre values
                 // carry float precision.
-                verts[i] = new Point3d((double)(coordfloats[3 * i + 0] / 1000.0f), (double)(coordfloats[3 * i + 1] / 1000.0f), (double)(coordfloats[3 * i + 2] / 1000.0f));
+                verts[i] = new Point3d(coordfloats[3 * i + 0] / 1000.0f, coordfloats[3 * i + 1] / 1000.0f, coordfloats[3 * i + 2] / 1000.0f);
                 // Hot vertices are those whose y lies within one thousandth of the y-span above
                 // the minimum. For example, with a y range of 0 to 200 mm the band is y < 0.2 mm.
                 // Cold vertices take the same band below the maximum.
@@ -89,7 +89,7 @@ namespace TRfemGH
 
             DA.SetDataList(0, verts);
             // The output indices are zero-based, so a stored index of 1 becomes vertex 0.
-            DA.SetDataList(1, tetfl.Select(i => i - 1)); // do a +(-1) here because in the stored tet indices, we count from 1
+            DA.SetDataList(1, tetIndices.Select(i => i - 1)); // do a +(-1) here because in the stored tet indices, we count from 1
             DA.SetDataList(2, tetrefs);
             DA.SetDataList(3, new List<double> { 1.0 });
             DA.SetDataList(4, hots);
