@@ -196,12 +196,12 @@ namespace TRfemGH
 
             // Ideal gas law, P = c * Rv * T in kelvin. For example, 0.01 kg/m^3 at 20 C gives 0.01
             // * 461.5 * 293.15, about 1353 Pa.
-            var gradPressure = gradConc.Zip(temps, (cc, uu) => cc * Rv * (uu + 273.15)).ToList();
+            var gradPressure = gradConc.Zip(temps, (cc, temp) => cc * Rv * (temp + T0)).ToList();
 
 
             // Clausius-Clapeyron with the triple point as reference. At 0.01 C this gives about
             // 611.7 Pa, and at 20 C about 2.3 kPa.
-            var satPressure = temps.Select(uu => P0 * Math.Exp(Lv / Rv * ((1/T0) - (1/(uu+273.15)) ))).ToList();
+            var satPressure = temps.Select(temp => P0 * Math.Exp(Lv / Rv * ((1/T0) - (1/(temp+T0)) ))).ToList();
             // Condensation is flagged only when the pressure is strictly above saturation;
             // equality counts as not condensing.
             List<bool> condensing = gradPressure.Zip(satPressure, (pp,sat)=>pp>sat).ToList();
