@@ -103,7 +103,7 @@ namespace TRfemGH
 
 
             var indexing = new Dictionary<Tuple<int, int, int>, int>();
-            int pind = 0, tind = 0;
+            int pind = 0, cellIndex = 0;
 
             List<int> boundaryValueIndices = new List<int>();
             List<int> hots = new List<int>();
@@ -167,8 +167,8 @@ namespace TRfemGH
 
                         // Writes the cell's six tets as 24 consecutive indices, converting the
                         // 1-based corner numbers to 0-based indices into corners.
-                        for (int i = 0; i < 24; i++) tets[24 * tind + i] = corners[(localindexings[i] - 1)];
-                        tind++;
+                        for (int i = 0; i < 24; i++) tets[24 * cellIndex + i] = corners[(localindexings[i] - 1)];
+                        cellIndex++;
 
 
                     }

@@ -72,7 +72,7 @@ namespace TRfemGH {
 			var dict = new Dictionary<Tuple<int, int, int>, int>();
 
 			int vertexIndex = 0;
-			int tetIndex = 0;
+			int cellIndex = 0;
 
 			for (int x = 0; x < nx; x++) {
 				for (int y = 0; y < ny; y++) {
@@ -146,10 +146,10 @@ namespace TRfemGH {
 							locVert[6] = dict[new Tuple<int, int, int>(x, y, z)];
 							locVert[7] = dict[new Tuple<int, int, int>(x - 1, y, z)];
 							for (int j = 0; j < 6; j++) {
-								// tetIndex counts cells, not tets, so cell k fills faces 6k..6k+5.
-								TTets[6 * tetIndex + j] = new MeshFace(locVert[vertMap[4 * j + 0] - 1], locVert[vertMap[4 * j + 1] - 1], locVert[vertMap[4 * j + 2] - 1], locVert[vertMap[4 * j + 3] - 1]);
+								// Cell k fills faces 6k..6k+5.
+								TTets[6 * cellIndex + j] = new MeshFace(locVert[vertMap[4 * j + 0] - 1], locVert[vertMap[4 * j + 1] - 1], locVert[vertMap[4 * j + 2] - 1], locVert[vertMap[4 * j + 3] - 1]);
 							}
-							tetIndex++;
+							cellIndex++;
 						}
 
 					}
